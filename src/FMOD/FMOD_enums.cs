@@ -1,6 +1,7 @@
+using System.Runtime.InteropServices;
+
 namespace FMOD
 {
-    using System.Runtime.InteropServices;
 
 	/*	
         FMOD Global system constants. 

@@ -12,7 +12,7 @@ using System.Windows;
 using System.Windows.Threading;
 using FMOD;
 using GalaSoft.MvvmLight;
-using GalaSoft.MvvmLight.Command;
+using GalaSoft.MvvmLight.CommandWpf;
 using Ionic.Zip;
 using Ionic.Zlib;
 using Microsoft.Win32;

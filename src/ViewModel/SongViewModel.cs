@@ -7,6 +7,7 @@ using MultitrackPlayer.Helpers;
 using FMOD;
 using System.IO;
 using System.Runtime.InteropServices;
+using Channel = MultitrackPlayer.Model.Channel;
 
 namespace MultitrackPlayer.ViewModel
 {

@@ -13,7 +13,7 @@
 */
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Ioc;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using MultitrackPlayer.ViewModel;
 
 namespace MultitrackPlayer.ViewModel
