@@ -1108,7 +1108,7 @@ namespace MultitrackPlayer.ViewModel
                     // The backing field is used so that no seek is made on channels that have just
                     // been stopped.
                     timePlayedMs = Song.Cut;
-                    RaisePropertyChanged("timePlayedMs");
+                    RaisePropertyChanged("TimePlayedMs");
                     // Reset cursor to wmp cut value 
                     TimePlayed = TimeSpan.FromMilliseconds(Song.Cut);
 
@@ -1125,7 +1125,7 @@ namespace MultitrackPlayer.ViewModel
                 {
                     // user wants to set time player to song start
                     timePlayedMs = 0;
-                    RaisePropertyChanged("timePlayedMs");
+                    RaisePropertyChanged("TimePlayedMs");
                     TimePlayed = TimeSpan.FromMilliseconds(0);
                 }
 
@@ -1345,6 +1345,8 @@ namespace MultitrackPlayer.ViewModel
 
             if (InitSerialKey())
             {
+                // Taken before the playlist is closed, so that the export's end can reopen it.
+                String playlistPath = PlayingPlaylistIsNotNull() ? PlayingPlaylist.FilePath : null;
                 if (PlayingPlaylistIsNotNull())
                 {
                     if (MessageBox.Show("Une playlist est ouverte. Avant de démarrer l'export, la playlist doit se fermer. Voulez-vous continuer et fermer la playlist ?", "Exporter", MessageBoxButton.OKCancel, MessageBoxImage.Warning).Equals(MessageBoxResult.OK))
@@ -1395,10 +1397,7 @@ namespace MultitrackPlayer.ViewModel
                         exportDialog.Owner = Application.Current.MainWindow;
                         exportDialog.Show();
 
-                        if (PlayingPlaylist != null)
-                        {
-                            exportPlaylistPath = PlayingPlaylist.FilePath;
-                        }
+                        exportPlaylistPath = playlistPath;
 
                         // init export system
                         InitExportWAV();
