@@ -2,7 +2,6 @@ using System.Runtime.InteropServices;
 
 namespace FMOD
 {
-
 	/*	
         FMOD Global system constants. 
 	*/
