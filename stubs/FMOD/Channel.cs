@@ -36,6 +36,22 @@ namespace FMOD
             loopEnd = sound.LengthMs;
             loopCount = (sound.Mode & MODE.LOOP_NORMAL) != 0 ? -1 : 0;
             callback = null;
+            if (!sound.Channels.Contains(this))
+            {
+                sound.Channels.Add(this);
+            }
+        }
+
+        /// <summary>
+        /// A channel whose sound is released stops with no END callback.
+        /// </summary>
+        internal void Free(Sound released)
+        {
+            if (sound == released)
+            {
+                callback = null;
+                stop();
+            }
         }
 
         public RESULT setVolume(float volume)

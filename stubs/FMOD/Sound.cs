@@ -27,6 +27,11 @@ namespace FMOD
 
         internal uint LengthMs { get; private set; }
 
+        /// <summary>
+        /// The channels started on this sound; release frees them.
+        /// </summary>
+        internal List<Channel> Channels { get; } = new List<Channel>();
+
         internal RESULT Load(string name, MODE mode)
         {
             release();
@@ -109,6 +114,11 @@ namespace FMOD
                     Marshal.FreeHGlobal(data);
                 }
                 tags.Clear();
+                foreach (Channel channel in Channels)
+                {
+                    channel.Free(this);
+                }
+                Channels.Clear();
                 if (reader != null)
                 {
                     reader.Dispose();
