@@ -1002,8 +1002,9 @@ namespace MultitrackPlayer.ViewModel
                                     channel.Mute = true;
                                 }
 
-                                //apply volume
+                                //apply volume and pan
                                 channel.Volume = channel.Volume;
+                                channel.Pan = channel.Pan;
 
                                 // send channel outputs within the song
                                 channel.InitOutputs(channel);
@@ -1026,8 +1027,9 @@ namespace MultitrackPlayer.ViewModel
                                     channel.Mute = true;
                                 }
 
-                                //apply volume
+                                //apply volume and pan
                                 channel.Volume = channel.Volume;
+                                channel.Pan = channel.Pan;
 
                                 // send channel outputs within the song
                                 channel.InitOutputs(channel);
