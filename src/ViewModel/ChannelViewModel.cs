@@ -307,6 +307,7 @@ namespace MultitrackPlayer.ViewModel
 				// outputs take both inputs. The trailing 2 is the length of the level array.
 				this.FMODChannel.setSpeakerLevels(SPEAKER.FRONT_LEFT, this.ConvertBoolToSpeakerLevels(value, 1), 2);
 				RaisePropertyChanged("Out1");
+				RaisePropertyChanged("CanPan");
 			}
         }
         public bool Out2
@@ -320,6 +321,7 @@ namespace MultitrackPlayer.ViewModel
 				channel.Out2 = value;
 				this.FMODChannel.setSpeakerLevels(SPEAKER.FRONT_RIGHT, this.ConvertBoolToSpeakerLevels(value, 2), 2);
 				RaisePropertyChanged("Out2");
+				RaisePropertyChanged("CanPan");
 			}
         }
 

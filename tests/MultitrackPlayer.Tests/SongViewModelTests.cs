@@ -70,11 +70,14 @@ namespace MultitrackPlayer.Tests
         public void PanNeedsBothFirstOutputs()
         {
             ChannelViewModel channel = new ChannelViewModel(new Channel { Name = "a" });
+            int raised = 0;
+            channel.PropertyChanged += (sender, e) => raised += e.PropertyName == "CanPan" ? 1 : 0;
 
             channel.Out1 = true;
             Assert.False(channel.CanPan);
             channel.Out2 = true;
             Assert.True(channel.CanPan);
+            Assert.Equal(2, raised);
         }
 
         [Fact]
