@@ -1,4 +1,5 @@
 using System.Windows;
+using System.Windows.Controls;
 
 namespace MultitrackPlayer.View
 {
@@ -11,6 +12,9 @@ namespace MultitrackPlayer.View
 
         private void OkButton_Click(object sender, RoutedEventArgs e)
         {
+            // The binding writes the key only when the text changes: an untouched field hands on
+            // its empty text.
+            SerialKeyBox.GetBindingExpression(TextBox.TextProperty).UpdateSource();
             DialogResult = true;
         }
     }
