@@ -16,8 +16,8 @@ namespace MultitrackPlayer.Helpers
         /// </summary>
         public void ProcessWaveFile(string waveDestFileName)
         {
-            // Create wave file destination
-            this.waveWriter = new WaveFileWriter(waveDestFileName, new WaveFormat(48000, 2));
+            // Create wave file destination, at the source's sample rate
+            this.waveWriter = new WaveFileWriter(waveDestFileName, new WaveFormat(this.waveReader.WaveFormat.SampleRate, 2));
             
 
             // Remove sample frames at the beginning

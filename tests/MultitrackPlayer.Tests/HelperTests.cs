@@ -26,6 +26,18 @@ namespace MultitrackPlayer.Tests
                     }
                     Assert.Null(reader.ReadNextSampleFrame());
                 }
+
+                // A render at 44.1 kHz keeps its rate, so the export plays at its own speed.
+                string render44 = folder.File("fmodoutput44.wav");
+                using (WaveFileWriter writer = new WaveFileWriter(render44, new WaveFormat(44100, 16, 2)))
+                {
+                    writer.WriteSamples(new[] { 0.5f, 0.5f }, 0, 2);
+                }
+                new WaveEditHelper(render44).ProcessWaveFile(folder.File("export44.wav"));
+                using (WaveFileReader reader = new WaveFileReader(folder.File("export44.wav")))
+                {
+                    Assert.Equal(44100, reader.WaveFormat.SampleRate);
+                }
             }
         }
 
