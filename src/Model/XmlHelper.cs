@@ -29,9 +29,9 @@ namespace MultitrackPlayer.Model
                     {
                         // Copy the audio file in the extract path
                         string wavpath = extractPath + "\\" + Path.GetFileName(wmpFile);
-                        // No overwrite is requested, so this throws if a file with that name
-                        // already exists in extractPath.
-                        File.Copy(wmpFile, wavpath);
+                        // A copy left in extractPath by an earlier load is overwritten, as the
+                        // package entries are.
+                        File.Copy(wmpFile, wavpath, true);
 
                         // Create and return song model object
                         song = new Song();
@@ -92,6 +92,9 @@ namespace MultitrackPlayer.Model
                         // external files.
                         xmlsettings.DtdProcessing = DtdProcessing.Ignore;
                         xmlsettings.XmlResolver = null;
+                        // The reader closes the file when it is disposed, even if the config is
+                        // malformed and deserialization throws.
+                        xmlsettings.CloseInput = true;
                         using (XmlReader xmlreader = XmlReader.Create(xmlstreamreader, xmlsettings))
                         {
                             song = (Song)xmlserializer.Deserialize(xmlreader);

@@ -29,6 +29,8 @@ namespace MultitrackPlayer.Tests
                 Assert.Empty(song.ClicDecChannels);
                 Assert.Equal(wav, song.WMPPath);
                 Assert.True(File.Exists(extract.File("Intro.wav")));
+                // A folder reused by a reopened playlist already holds the copy.
+                Assert.NotNull(XmlHelper.GetSongFromWMPFile(wav, extract.Path));
 
                 Assert.Null(XmlHelper.GetSongFromWMPFile(source.File("missing.wav"), extract.Path));
             }
