@@ -13,6 +13,7 @@ using System.Windows.Threading;
 using FMOD;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.CommandWpf;
+using GalaSoft.MvvmLight.Threading;
 using Ionic.Zip;
 using Ionic.Zlib;
 using Microsoft.Win32;
@@ -2365,10 +2366,11 @@ namespace MultitrackPlayer.ViewModel
 
                         if (nextSong != null)
                         {
-                            // The next song is loaded on a worker task, not inside the FMOD
-                            // callback, because loading releases and recreates the sounds of the
-                            // channel whose callback is running.
-                            Task.Factory.StartNew(() => HandleEndCallBack(nextSong));
+                            // The next song is loaded on the UI thread once the FMOD callback has
+                            // returned, because loading releases and recreates the sounds of the
+                            // channel whose callback is running, and the UI timer uses the same
+                            // song and system.
+                            DispatcherHelper.UIDispatcher.BeginInvoke(new Action(() => HandleEndCallBack(nextSong)));
                         }
                     }
                 }
