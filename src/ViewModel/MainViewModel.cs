@@ -70,7 +70,8 @@ namespace MultitrackPlayer.ViewModel
             }
 
             // restore the saved driver
-            String driver = availableDrivers.First();
+            NoDriver = numDrivers == 0;
+            String driver = availableDrivers.FirstOrDefault();
             // The stored value "default" means no explicit choice, so the first listed driver is
             // used.
             if (Properties.Settings.Default.DriverName != "default")
@@ -91,7 +92,6 @@ namespace MultitrackPlayer.ViewModel
             // InitAutodetect first releases the system created above for listing drivers and
             // creates a new one.
             InitAutodetect();
-            system.setDriver(SelectedDriverIndex);
 
             channelCallBack = new CHANNEL_CALLBACK(EndCallback);
         }
@@ -2062,6 +2062,8 @@ namespace MultitrackPlayer.ViewModel
             ERRCHECK(result);
 
             system.setOutput(FMOD.OUTPUTTYPE.AUTODETECT);
+            // The driver must be chosen before init, or FMOD ignores it.
+            system.setDriver(SelectedDriverIndex);
 
             // The value passed in is only a start value; getDriverCaps overwrites rate and speaker
             // mode with the control panel settings of the selected driver.
