@@ -1697,8 +1697,25 @@ namespace MultitrackPlayer.ViewModel
 
             var serializer = new System.Xml.Serialization.XmlSerializer(typeof(Playlist));
             var reader = new StreamReader(fileName);
-            Playlist playlist = (Playlist)serializer.Deserialize(reader);
-            reader.Close();
+            Playlist playlist;
+            try
+            {
+                playlist = (Playlist)serializer.Deserialize(reader);
+            }
+            catch (Exception e)
+            {
+                // A malformed playlist file is reported and the current playlist is kept.
+                if (showLoadingDialog)
+                {
+                    loadingDialog.Close();
+                }
+                MessageBox.Show(e.Message, "Impossible d'ouvrir la playlist", MessageBoxButton.OK);
+                return;
+            }
+            finally
+            {
+                reader.Close();
+            }
 
             // create a viewmodel for song list and metadata
             PlaylistViewModel playlistVM = new PlaylistViewModel(playlist);
@@ -1755,7 +1772,18 @@ namespace MultitrackPlayer.ViewModel
 
             // The package is unpacked into the song's own folder; LoadSong later reads the tracks
             // from that same path.
-            Song song = XmlHelper.GetSongFromWMPFile(fileName, songFolder);
+            Song song;
+            try
+            {
+                song = XmlHelper.GetSongFromWMPFile(fileName, songFolder);
+            }
+            catch (Exception e)
+            {
+                // A corrupt package is reported and not added.
+                loadingDialog.Close();
+                MessageBox.Show(e.Message, "Impossible d'ouvrir le fichier", MessageBoxButton.OK);
+                return;
+            }
             SongViewModel songVM = new SongViewModel(song);
             songVM.PlaylistID = nextID;
             songVM.PlaylistOrder = nextOrder;
@@ -2274,9 +2302,19 @@ namespace MultitrackPlayer.ViewModel
                     loadingDialog.Close();
                 }
             }
-            catch (Exception)
+            catch (Exception e)
             {
-                
+                // A file that can't be read leaves no half-loaded song and no open loading dialog.
+                if (Song != null)
+                {
+                    Song.Cleanup();
+                    Song = null;
+                }
+                if (showLoadingDialog)
+                {
+                    loadingDialog.Close();
+                }
+                MessageBox.Show(e.Message, "Impossible d'ouvrir le fichier", MessageBoxButton.OK);
             }
         }
 

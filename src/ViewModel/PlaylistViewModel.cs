@@ -43,7 +43,16 @@ namespace MultitrackPlayer.ViewModel
                 Directory.CreateDirectory(destdir);
 
                 // Get song model from wmpfile (which is a .wdp or a regular music file)
-                Song sModel = XmlHelper.GetSongFromWMPFile(file, destdir);
+                Song sModel;
+                try
+                {
+                    sModel = XmlHelper.GetSongFromWMPFile(file, destdir);
+                }
+                catch (Exception)
+                {
+                    // A corrupt package is reported as not accessible, like a missing file.
+                    sModel = null;
+                }
 
                 if (sModel == null)
                 {
