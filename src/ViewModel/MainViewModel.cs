@@ -1471,10 +1471,12 @@ namespace MultitrackPlayer.ViewModel
         private void CopyChannelFile(String channelFilePath, String destinationFolder)
         {
             // Both source and destination are built from a file name that comes from the package
-            // config, so each is checked to stay inside its base folder before copying.
-            String source = App.AppDataStandaloneFolder + channelFilePath;
+            // config, so each is checked to stay inside its base folder before copying. A song of
+            // the playlist was extracted into its own folder, named after its PlaylistID.
+            String sourceFolder = PlayingPlaylistIsNotNull() && PlayingPlaylist.Songs.Contains(Song) ? App.AppDataPlaylistFolder + "\\" + Song.PlaylistID + "\\" : App.AppDataStandaloneFolder;
+            String source = sourceFolder + channelFilePath;
             String destination = destinationFolder + "\\" + channelFilePath;
-            if (!IsInsideFolder(App.AppDataStandaloneFolder, source) || !IsInsideFolder(destinationFolder, destination))
+            if (!IsInsideFolder(sourceFolder, source) || !IsInsideFolder(destinationFolder, destination))
             {
                 return;
             }
