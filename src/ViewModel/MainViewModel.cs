@@ -1656,6 +1656,8 @@ namespace MultitrackPlayer.ViewModel
                 var writer = new StreamWriter(saveDlg.FileName, false); // override current file
                 serializer.Serialize(writer, PlayingPlaylist.Playlist);
                 writer.Close();
+                // later saves go to the chosen file
+                PlayingPlaylist.FilePath = saveDlg.FileName;
 
                 loadingSave.Close();
             }
